@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ClientApplication.Controller.Persistence.ServerConnector;
-using ClientApplication.Controller.Persistence;
 using ClientApplication.Controller.Persistence.Storage;
 using ClientApplication.Model.User;
 using Unity.Injection;
-using ClientApplication.Controller.Persistence.ServerLocator;
 
 namespace ClientApplication.Model
 {
@@ -124,8 +122,9 @@ namespace ClientApplication.Model
         }
 
         /// <summary>
-        /// On a non-successful status the cache is left unchanged. On success it is cleared, even
-        /// for an empty list, and the event fires only if at least one item was added.
+        /// On success the cache is cleared, even for an empty list, refilled and saved for the user.
+        /// On any other status it is refilled from storage, and left unchanged when nothing is
+        /// stored. The event fires only if at least one item was added.
         /// </summary>
         public virtual async Task RestoreModel(User.User user)
         {
@@ -137,6 +136,10 @@ namespace ClientApplication.Model
             {
                 modelList = models.Result;
             }
+            else
+            {
+                modelList = await this.GetModelsFromStorage(user);
+            }
           
             if (null != modelList)
             {
@@ -147,6 +150,11 @@ namespace ClientApplication.Model
                 {
                     this.OnModelChanged();
                 }
+            }
+
+            if (models.Status == ServerResponseStatus.Successful)
+            {
+                await this.SaveModelInStorage(user);
             }
         }
 

@@ -44,8 +44,8 @@ namespace ClientApplication.Controller.UserSettings
                 throw new ArgumentException(nameof(oldPassword));
             }
 
-            // New passwords need at least 9 characters; 8 characters is rejected.
-            if (string.IsNullOrWhiteSpace(newPassword) || newPassword.Length <= 8)
+            // New passwords need at least 8 characters, as IInputValidater defines a valid one.
+            if (string.IsNullOrWhiteSpace(newPassword) || newPassword.Length < 8)
             {
                 throw new ArgumentException(nameof(newPassword));
             }
@@ -80,9 +80,8 @@ namespace ClientApplication.Controller.UserSettings
                 throw new ArgumentException(nameof(newMail));
             }
 
-            // The same 9-character minimum applies to the confirming password, so a stored
-            // password of 8 characters or fewer can never pass here.
-            if (string.IsNullOrWhiteSpace(password) || password.Length <= 8)
+            // The same 8-character minimum applies to the confirming password.
+            if (string.IsNullOrWhiteSpace(password) || password.Length < 8)
             {
                 throw new ArgumentException(nameof(password));
             }

@@ -30,7 +30,7 @@ namespace ClientApplication.Model.Devcice
                 {
                     Name = modelToAdd.Name,
                     BluetoothIdentifier = new BluetoothIdentifierDto { Identifier = modelToAdd.BluetoothIdentifier.Identifier },
-                    BluetoothRange = modelToAdd.BluetoothRange
+                    BluetoothRange = (BluetoothRangeDto)modelToAdd.BluetoothRange
                 };
                 Task<ResultOrError<VoidResponse>> task = deviceRemoteProxy.AddDevice(data);
                 task.Wait();
@@ -75,7 +75,7 @@ namespace ClientApplication.Model.Devcice
                 {
                     DeviceDto data = new DeviceDto
                     {
-                        DeviceStatus = updatedModel.DeviceStatus,
+                        DeviceStatus = (DeviceStatusDto)updatedModel.DeviceStatus,
                         BluetoothIdentifier = new BluetoothIdentifierDto { Identifier = id.Identifier }
                     };
 
@@ -126,8 +126,8 @@ namespace ClientApplication.Model.Devcice
             {
                 Name = dto.Name,
                 BluetoothIdentifier = new BluetoothIdentifier { Identifier = dto.BluetoothIdentifier.Identifier },
-                BluetoothRange = dto.BluetoothRange,
-                DeviceStatus = dto.DeviceStatus
+                BluetoothRange = (BluetoothRange)dto.BluetoothRange,
+                DeviceStatus = (DeviceStatus)dto.DeviceStatus
 
             };
         }

@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 using ClientApplication.Model.Common;
 
 namespace ClientApplication.Model.Location
@@ -11,8 +12,9 @@ namespace ClientApplication.Model.Location
 
         /// <summary>
         /// Derived and read-only. Two sightings of one tag at the same place and time share an Id,
-        /// so the repository keeps only the first.
+        /// so the repository keeps only the first. Not stored, as it cannot be set.
         /// </summary>
+        [JsonIgnore]
         public override string Id
         {
             get => this.BluetoothIdentifier + " seen near " + this.Location + " at " + this.Time;
@@ -21,8 +23,9 @@ namespace ClientApplication.Model.Location
 
         /// <summary>
         /// Tag plus time, without location. DateTime.ToString follows the current culture, so the
-        /// text differs between cultures.
+        /// text differs between cultures. Not stored, as it cannot be set.
         /// </summary>
+        [JsonIgnore]
         public string UniqueString
         {
             get => this.BluetoothIdentifier.ToString() + this.Time.ToString();

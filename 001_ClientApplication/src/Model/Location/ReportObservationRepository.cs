@@ -22,10 +22,9 @@ namespace ClientApplication.Model.Location
         {
             return Task<ServerResponseStatus>.Factory.StartNew(() =>
             {
-                // Groups every observation currently held in the repository, not only the ones
-                // passed in, by equal time and location, so each group becomes one report listing
-                // all identifiers seen together at that place and moment.
-                List<ObservationDto> observations = new List<ObservationDto>(GetModels().
+                // Groups the observations passed in by equal time and location, so each group
+                // becomes one report listing all identifiers seen together at that place and moment.
+                List<ObservationDto> observations = new List<ObservationDto>(modelsToAdd.
                             GroupBy(observation =>
                             { return new LocationDateGroup { Date = observation.Time, Location = observation.Location }; }).
                             Select(group => new ObservationDto
@@ -57,8 +56,7 @@ namespace ClientApplication.Model.Location
         }
 
         /// <summary>
-        /// A single observation goes through the list path, so it is reported together with
-        /// everything else already held.
+        /// A single observation goes through the list path as a list of one.
         /// </summary>
         protected override Task<ServerResponseStatus> CreateAddModelCommand(Observation modelToAdd)
         {

@@ -129,7 +129,7 @@ namespace ClientApplication.Resources.Url {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to http://10.0.2.2:44394/notificationhub.
+        ///   Looks up a localized string similar to notificationhub.
         /// </summary>
         public static string NotificationHub {
             get {
@@ -156,7 +156,7 @@ namespace ClientApplication.Resources.Url {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to api/user/login.
+        ///   Looks up a localized string similar to api/user/changeemail.
         /// </summary>
         public static string user_changeemail {
             get {
@@ -165,7 +165,7 @@ namespace ClientApplication.Resources.Url {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to api/user/login.
+        ///   Looks up a localized string similar to api/user/changepassword.
         /// </summary>
         public static string user_changepassword {
             get {
