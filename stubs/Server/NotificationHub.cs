@@ -9,6 +9,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Shared.Dto.Locator;
 
 namespace Server
@@ -66,7 +68,7 @@ namespace Server
         /// <summary>
         /// The server-sent events transport: the stream opens with the init message ("S":1), which
         /// the client takes as the transport being connected, and stays open until the client
-        /// goes.
+        /// goes or the server stops.
         /// </summary>
         private async Task Stream(HttpContext context)
         {
@@ -81,9 +83,10 @@ namespace Server
             await Send(response, gate, "initialized");
             await Send(response, gate, JsonSerializer.Serialize(new { C = Interlocked.Read(ref messageId).ToString(), S = 1, M = Array.Empty<object>() }));
             streams[response] = gate;
+            var stopping = context.RequestServices.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping;
             try
             {
-                await Task.Delay(Timeout.Infinite, context.RequestAborted);
+                await Task.Delay(Timeout.Infinite, CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted, stopping).Token);
             }
             catch (OperationCanceledException)
             {

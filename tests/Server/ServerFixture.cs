@@ -1,5 +1,8 @@
 using System;
+using System.Net.Http;
+using System.Text;
 using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Tests.Server
@@ -9,21 +12,49 @@ namespace Tests.Server
     /// </summary>
     public class ServerFixture : IDisposable
     {
-        public WebApplication App { get; } = global::Server.Program.Build(new[] { "--Logging:LogLevel:Default=Warning" });
+        private WebApplication app;
 
         public ServerFixture()
         {
-            App.StartAsync().Wait();
+            Start();
         }
 
-        public void Dispose()
+        public void Start()
         {
-            App.StopAsync().Wait();
+            app = global::Server.Program.Build(new[] { "--Logging:LogLevel:Default=Warning" });
+            app.StartAsync().Wait();
         }
+
+        public void Stop()
+        {
+            app.StopAsync().Wait();
+        }
+
+        public void Dispose() => Stop();
 
         public static string NewEmail() => Guid.NewGuid().ToString("N") + "@example.org";
 
         public static byte[] NewIdentifier() => Guid.NewGuid().ToByteArray()[..6];
+
+        /// <summary>
+        /// Sends a DTO to the server as the client does, with the token if one is given, and
+        /// answers with the body.
+        /// </summary>
+        public static string Post(string endpoint, object body, string token = null)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(HttpMethod.Post, "http://localhost:32775/" + endpoint)
+            {
+                Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")
+            };
+            if (token != null)
+            {
+                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            }
+            var response = client.Send(request);
+            response.EnsureSuccessStatusCode();
+            return response.Content.ReadAsStringAsync().Result;
+        }
     }
 
     [CollectionDefinition("server")]

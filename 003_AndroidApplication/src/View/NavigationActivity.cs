@@ -21,7 +21,6 @@ using AndroidApplication.View.UserSettings;
 using ClientApplication.Controller.UserSettings;
 using ClientApplication.Model.Common;
 using ClientApplication.Model.Filter;
-using ClientApplication.Model.UserSettings;
 using Unity;
 using Fragment = Android.Support.V4.App.Fragment;
 using ImageButton = Android.Widget.ImageButton;

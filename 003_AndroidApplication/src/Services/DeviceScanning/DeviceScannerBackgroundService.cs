@@ -6,7 +6,6 @@ using Android.OS;
 using Android.Content;
 using Android.App;
 using Unity;
-using ClientApplication.Controller.Login.Session;
 using AndroidApplication.Services.Bluetooth;
 using ClientApplication.Model.Location;
 using ClientApplication.Model.Devcice;
@@ -14,7 +13,6 @@ using AndroidApplication.View.Login;
 using System.Threading.Tasks;
 using System.Linq;
 using ClientApplication.Model.Common;
-using ClientApplication.Controller.Location;
 using static Android.App.PendingIntent;
 using Android.Support.V4.App;
 
@@ -130,7 +128,7 @@ namespace AndroidApplication.Services.DeviceScanning {
         private void ShowPushNotificationWhenOwnedDeviceSeen(BluetoothIdentifier bluetoothId)
         {
             Device device = _deviceRepository.GetModelById(bluetoothId);
-            if (device != null && device.DeviceStatus == DeviceStatus.Owned)
+            if (device != null && device.DeviceStatus == DeviceStatus.Searched)
             {
                 ShowPushNotification(device);
             }

@@ -195,7 +195,7 @@ namespace AndroidApplication.Services.Notifications
         /// </summary>
         private void CheckNewAccount()
         {
-            IUser currentUser = userRepository.GetUser();
+            User currentUser = userRepository.GetUser();
 
             string currentEmail = "<not set>";
             if (currentUser != null) {

@@ -154,13 +154,13 @@ namespace AndroidApplication.View.Login
 
                 switch (resultOrError.Status)
                 {
-                    case ServerResponseStatus.Ok:
+                    case ServerResponseStatus.Successful:
                         OnLoginSuccess();
                         break;
                     case ServerResponseStatus.Unauthorized:
                         OnWrongEmailOrPassword();
                         break;
-                    case ServerResponseStatus.NoConnection:
+                    case ServerResponseStatus.TimeOut:
                         OnNoConnectionToTheServer();
                         break;
                     // Any status other than Ok, Unauthorized and NoConnection shows a generic

@@ -9,6 +9,7 @@ using ClientApplication.Controller.Input;
 using ClientApplication.Controller.Persistence.ServerConnector;
 using Android.Support.V7.Widget;
 using Android.Widget;
+using AlertDialog = Android.App.AlertDialog;
 
 namespace AndroidApplication.View.Login
 {

@@ -123,10 +123,10 @@ namespace AndroidApplication.View.Login
 
                 switch (resultOrError.Status)
                 {
-                    case ServerResponseStatus.Ok:
+                    case ServerResponseStatus.Successful:
                         OnRegisterSuccess();
                         break;
-                    case ServerResponseStatus.NoConnection:
+                    case ServerResponseStatus.TimeOut:
                         OnNoConnectionToTheServer();
                         break;
                     default:

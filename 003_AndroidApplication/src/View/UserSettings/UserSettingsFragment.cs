@@ -8,7 +8,6 @@ using ClientApplication.Controller.UserSettings;
 using ClientApplication.Model.User;
 using Unity;
 using System;
-using AndroidApplication.Services.PositionCoordinates;
 using Android.Support.V7.Widget;
 using Android.Support.V4.App;
 using Android.Views;

@@ -19,6 +19,7 @@ using ClientApplication.Model;
 using ClientApplication.Model.Common;
 using ClientApplication.Model.Devcice;
 using Java.Lang;
+using Unity;
 
 namespace AndroidApplication.View.Device.Detail
 {
@@ -117,7 +118,7 @@ namespace AndroidApplication.View.Device.Detail
             bluetoothRangeSpinner.Adapter = bluetoothRangeAdapter;
             bluetoothRangeSpinner.OnItemSelectedListener = this;
 
-            // Also fixes the starting choice, so Low is registered when the user does not touch
+            // Also fixes the starting choice, so TenToThirtyMeters is registered when the user does not touch
             // the range spinner.
             bluetoothRangeSpinner.SetSelection(DefaultBluetoothRange);
         }
@@ -434,19 +435,19 @@ namespace AndroidApplication.View.Device.Detail
 
         private BluetoothRange GetBluetoothRangeOfDevice()
         {
-            // Any index past 3 is treated as Maximum.
+            // Any index past 3 is treated as OverHundredMeters.
             switch (indexBluetoothRange)
             {
                 case 0:
-                    return BluetoothRange.Minimum;
+                    return BluetoothRange.LessThanTenMeters;
                 case 1:
-                    return BluetoothRange.Low;
+                    return BluetoothRange.TenToThirtyMeters;
                 case 2:
-                    return BluetoothRange.Medium;
+                    return BluetoothRange.ThirtyToFiftyMeters;
                 case 3:
-                    return BluetoothRange.High;
+                    return BluetoothRange.FiftyToHundredMeters;
                 default:
-                    return BluetoothRange.Maximum;
+                    return BluetoothRange.OverHundredMeters;
             }
         }
 

@@ -3,14 +3,10 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using AndroidApplication.Models;
-using AndroidApplication.Model.Common;
-using AndroidApplication.Model.Device;
 using System;
 using Android.Support.V4.App;
 using ClientApplication.Controller.Devices;
 using ClientApplication.Controller.Input;
-using ClientApplication.Controller.Persistence.Network.RestConnector;
 using Unity;
 using ClientApplication.Model.Devcice;
 

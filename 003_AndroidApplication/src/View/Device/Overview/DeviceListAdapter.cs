@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ClientApplication.Model.Devcice;
 using ClientApplication.Controller.Devices;
+using Unity;
 
 namespace AndroidApplication.View.Device.Overview
 {
@@ -87,8 +88,8 @@ namespace AndroidApplication.View.Device.Overview
 
             holder.Name.Text = item.Name;
             holder.Id.Text = item.BluetoothIdentifier.ToString();
-            // Any status other than Found is shown as lost.
-            string status = item.DeviceStatus != DeviceStatus.Found ? context.Resources.GetString(Resource.String.device_lost) : context.Resources.GetString(Resource.String.device_found);
+            // Any status other than NotSearched is shown as lost.
+            string status = item.DeviceStatus != DeviceStatus.NotSearched ? context.Resources.GetString(Resource.String.device_lost) : context.Resources.GetString(Resource.String.device_found);
             holder.Status.Text = status;
 
             Button button = holder.Button;
@@ -98,10 +99,10 @@ namespace AndroidApplication.View.Device.Overview
             button.Focusable = false;
 
             // Based on the status of the device, the text and button color will be changed.
-            if (item.DeviceStatus != DeviceStatus.Lost)
+            if (item.DeviceStatus != DeviceStatus.NotSearched)
             {
-                // The button shows the action to take next. A device that is not Lost offers "not
-                // searched" in light red, and a Lost device offers "searched" in green.
+                // The button shows the action to take next. A searched device offers "not
+                // searched" in light red, and a not searched device offers "searched" in green.
                 button.Text = context.Resources.GetString(Resource.String.device_button_notSearched);
                 button.SetBackgroundColor(ChangeColorBrightness(Color.ParseColor(context.Resources.GetString(Resource.String.ligthRedButton))));
             }

@@ -10,6 +10,7 @@ using System.Linq;
 using ClientApplication.Model.Devcice;
 using ClientApplication.Model.User;
 using ClientApplication.Model.Common;
+using Unity;
 
 namespace AndroidApplication.View.Device.Overview
 {

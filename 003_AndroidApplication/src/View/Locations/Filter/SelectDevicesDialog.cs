@@ -11,6 +11,8 @@ using Unity;
 
 namespace AndroidApplication.View.Locations.Filter
 {
+    using Device = ClientApplication.Model.Devcice.Device;
+
     /// <summary>
     /// Lets the user choose several devices; the list is sorted by name and its positions are later
     /// mapped back to devices.

@@ -13,6 +13,8 @@ using Unity;
 
 namespace AndroidApplication.View.Locations.List
 {
+    using Device = ClientApplication.Model.Devcice.Device;
+
     /// <summary>
     /// Shows one row per observation with vertical timeline lines beside it; up to three device
     /// identifiers get a line each.

@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using AndroidApplication;
+using AndroidStandIn;
+using Shared.Dto.Common;
+using Shared.Dto.Device;
+using Shared.Dto.User;
+using Tests.Server;
+using Xunit;
+
+namespace Tests.Android
+{
+    /// <summary>
+    /// A test of the app on the phone of the Android stand-in, against the replacement server.
+    /// </summary>
+    [Collection("server")]
+    public abstract class PhoneTest : IDisposable
+    {
+        protected readonly ServerFixture server;
+        protected readonly Phone phone;
+
+        protected PhoneTest(ServerFixture server)
+        {
+            this.server = server;
+            phone = new Phone(typeof(MainApplication).Assembly, Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N")), _ => { });
+            phone.Start();
+        }
+
+        public void Dispose() => phone.Dispose();
+
+        /// <summary>
+        /// Runs the commands as typed into the phone; each must be possible. Answers with the
+        /// last screen.
+        /// </summary>
+        protected string Do(params string[] commands)
+        {
+            string screen = null;
+            foreach (var command in commands)
+            {
+                screen = phone.Execute(command);
+                Assert.False(screen.StartsWith("cannot "), screen);
+            }
+            return screen;
+        }
+
+        /// <summary>
+        /// Waits up to ten seconds for the text on the screen or among the toasts and
+        /// notifications, and answers with the screen.
+        /// </summary>
+        protected string Until(string text)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                string screen = phone.Screen();
+                if (screen.Contains(text) || Saw(text))
+                {
+                    return screen;
+                }
+                Thread.Sleep(100);
+            }
+            throw new Xunit.Sdk.XunitException($"never shown: {text}\n{phone.Screen()}");
+        }
+
+        protected bool Saw(string text)
+        {
+            lock (phone.Events)
+            {
+                return phone.Events.Any(line => line.Contains(text));
+            }
+        }
+
+        /// <summary>
+        /// An account made on the server directly, with its devices (identifier, name).
+        /// </summary>
+        protected static string Account(string password, params (string Id, string Name)[] devices)
+        {
+            string email = ServerFixture.NewEmail();
+            ServerFixture.Post("api/user/register", new UserDto { Email = email, Password = password });
+            string token = ServerFixture.Post("api/user/login", new UserDto { Email = email, Password = password });
+            foreach (var device in devices)
+            {
+                ServerFixture.Post("api/device/register", new DeviceDto
+                {
+                    Name = device.Name,
+                    BluetoothIdentifier = new BluetoothIdentifierDto { Identifier = device.Id.Split(':').Select(part => Convert.ToByte(part, 16)).ToArray() }
+                }, token);
+            }
+            return email;
+        }
+
+        protected string LogIn(string email, string password)
+        {
+            Do($"type activity_login_email_text {email}", $"type activity_login_password_text {password}", "click activity_login_login_button");
+            return Until("== NavigationActivity");
+        }
+    }
+}
