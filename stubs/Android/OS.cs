@@ -74,7 +74,7 @@ namespace Android.OS
             }
             if (failure != null)
             {
-                throw failure;
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
             }
         }
 

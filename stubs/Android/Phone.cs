@@ -117,7 +117,7 @@ namespace AndroidStandIn
             {
                 return Screen();
             }
-            string Rest(int index) => index < words.Length ? string.Join(" ", words.Skip(index)) : throw new ArgumentException("missing argument");
+            string Rest(int index) => index < words.Length ? string.Join(" ", words.Skip(index)) : words[0] == "search" ? "" : throw new CommandException("missing argument");
             try
             {
                 switch (words[0])
@@ -133,7 +133,7 @@ namespace AndroidStandIn
                         break;
                     case "bluetooth":
                         var device = Rest(2).Split(' ', 2);
-                        var list = words[1] == "paired" ? Bluetooth.Paired : words[1] == "nearby" ? Bluetooth.Nearby : throw new ArgumentException("paired or nearby");
+                        var list = words[1] == "paired" ? Bluetooth.Paired : words[1] == "nearby" ? Bluetooth.Nearby : throw new CommandException("paired or nearby");
                         lock (list)
                         {
                             list.Add(new BluetoothDevice(device[0], device.Length > 1 ? device[1] : device[0]));
@@ -144,11 +144,13 @@ namespace AndroidStandIn
                         break;
                 }
             }
+            catch (CommandException e)
+            {
+                return $"cannot {line}: {e.Message}\n";
+            }
             catch (Exception e) when (!(e is TimeoutException))
             {
-                return e is ArgumentException || e is InvalidOperationException && e.StackTrace.Contains(nameof(OnScreen))
-                    ? $"cannot {line}: {e.Message}"
-                    : FatalException(e);
+                return FatalException(e);
             }
             Settle();
             return Screen();
@@ -165,7 +167,7 @@ namespace AndroidStandIn
         /// </summary>
         private void OnScreen(string command, Func<int, string> rest)
         {
-            var top = Top ?? throw new InvalidOperationException("the app is not running");
+            var top = Top ?? throw new CommandException("the app is not running");
             switch (command)
             {
                 case "type":
@@ -189,14 +191,14 @@ namespace AndroidStandIn
                     }
                     else if (!Find<View>(parts[0]).PerformClick())
                     {
-                        throw new InvalidOperationException(parts[0] + " does not react");
+                        throw new CommandException(parts[0] + " does not react");
                     }
                     break;
                 case "span":
                     var text = Find<TextView>(rest(1));
                     if (!(text.MovementMethod is LinkMovementMethod) || text.Spans == null)
                     {
-                        throw new InvalidOperationException("no clickable span");
+                        throw new CommandException("no clickable span");
                     }
                     text.Spans.Spans.Select(span => span.What).OfType<ClickableSpan>().First().OnClick(text);
                     break;
@@ -205,18 +207,18 @@ namespace AndroidStandIn
                     var adapterView = Find<AdapterView>(item[0]);
                     if (!adapterView.Enabled)
                     {
-                        throw new InvalidOperationException(item[0] + " is disabled");
+                        throw new CommandException(item[0] + " is disabled");
                     }
                     adapterView.PerformItemClick(int.Parse(item[1]));
                     break;
                 case "menu":
-                    var menuItem = top.OptionsMenu.FindItem(Table.Id("@id/" + rest(1))) ?? throw new InvalidOperationException("no menu item " + rest(1));
+                    var menuItem = top.OptionsMenu.FindItem(Table.Id("@id/" + rest(1)) ?? 0) ?? throw new CommandException("no menu item " + rest(1));
                     top.OnOptionsItemSelected(menuItem);
                     break;
                 case "dialog":
-                    var dialog = top.Dialogs.LastOrDefault() as AlertDialog ?? throw new InvalidOperationException("no dialog");
+                    var dialog = top.Dialogs.LastOrDefault() as AlertDialog ?? throw new CommandException("no dialog");
                     var button = dialog.GetButton((int)(rest(1) == "positive" ? DialogButtonType.Positive : DialogButtonType.Negative))
-                        ?? throw new InvalidOperationException("no such button");
+                        ?? throw new CommandException("no such button");
                     button.PerformClick();
                     break;
                 case "refresh":
@@ -224,7 +226,7 @@ namespace AndroidStandIn
                     break;
                 case "search":
                     var search = ((Menu)top.OptionsMenu).Items.Select(entry => entry.ActionView).OfType<SearchView>().FirstOrDefault()
-                        ?? throw new InvalidOperationException("no search field");
+                        ?? throw new CommandException("no search field");
                     search.Type(rest(1));
                     break;
                 case "back":
@@ -238,7 +240,7 @@ namespace AndroidStandIn
                     }
                     break;
                 default:
-                    throw new ArgumentException("unknown command");
+                    throw new CommandException("unknown command");
             }
         }
 
@@ -247,14 +249,14 @@ namespace AndroidStandIn
         /// </summary>
         private T Find<T>(string name, bool required = true) where T : View
         {
-            int id = Table.Id("@id/" + name);
+            int id = Table.Id("@id/" + name) ?? throw new CommandException("no id " + name);
             var found = Roots().Select(root => root.Find(id)).FirstOrDefault(view => view != null);
-            return found as T ?? (required ? throw new InvalidOperationException($"no {typeof(T).Name} {name} on the screen") : null);
+            return found as T ?? (required ? throw new CommandException($"no {typeof(T).Name} {name} on the screen") : null);
         }
 
         private View FindInRow(string name, int row)
         {
-            int id = Table.Id("@id/" + name);
+            int id = Table.Id("@id/" + name) ?? throw new CommandException("no id " + name);
             var lists = new List<AdapterView>();
             void Collect(View view)
             {
@@ -269,7 +271,7 @@ namespace AndroidStandIn
             }
             Roots().ForEach(Collect);
             return lists.Select(list => list.Rows().ElementAtOrDefault(row)?.Find(id)).FirstOrDefault(view => view != null)
-                ?? throw new InvalidOperationException($"no {name} in row {row}");
+                ?? throw new CommandException($"no {name} in row {row}");
         }
 
         private List<View> Roots()
@@ -423,13 +425,28 @@ namespace AndroidStandIn
             protected override void OnCreate(Bundle savedInstanceState)
             {
                 Content.AddView(new TextView(this) { Text = "system screen " + action });
-                foreach (var device in Bluetooth.BondedDevices)
-                {
-                    Content.AddView(new TextView(this) { Text = $"paired {device.Address} {device.Name}" });
-                }
+                Content.AddView(new PairedDevices(this));
             }
 
-            private BluetoothAdapter Bluetooth => Phone.Bluetooth;
+            private class PairedDevices : View
+            {
+                public PairedDevices(Context context) : base(context)
+                {
+                }
+
+                internal override string Summary() =>
+                    "paired: " + string.Join(", ", Context.Phone.Bluetooth.BondedDevices.Select(device => $"{device.Address} {device.Name}"));
+            }
+        }
+    }
+
+    /// <summary>
+    /// A command that cannot be done on the screen as it is.
+    /// </summary>
+    internal class CommandException : Exception
+    {
+        public CommandException(string message) : base(message)
+        {
         }
     }
 
@@ -496,6 +513,11 @@ namespace AndroidStandIn
         {
             this.phone = phone;
         }
+
+        /// <summary>
+        /// The classes of the services that run now.
+        /// </summary>
+        public IEnumerable<Type> RunningServices => running.Keys.ToList();
 
         private Running Ensure(Type type)
         {

@@ -47,12 +47,13 @@ namespace AndroidStandIn
         public string Name(int id) => byId.TryGetValue(id, out var entry) ? entry.Name : null;
 
         /// <summary>
-        /// The id that "@+id/name", "@id/name" or "@string/name" stands for.
+        /// The id that "@+id/name", "@id/name" or "@string/name" stands for; null for none.
         /// </summary>
-        public int Id(string reference)
+        public int? Id(string reference)
         {
             var parts = reference.TrimStart('@', '+').Split('/');
-            return byId.Single(entry => entry.Value.Kind.Equals(parts[0], StringComparison.OrdinalIgnoreCase) && entry.Value.Name == parts[1]).Key;
+            var found = byId.Where(entry => entry.Value.Kind.Equals(parts[0], StringComparison.OrdinalIgnoreCase) && entry.Value.Name == parts[1]).ToList();
+            return found.Count == 1 ? found[0].Key : (int?)null;
         }
 
         /// <summary>
@@ -71,7 +72,7 @@ namespace AndroidStandIn
         /// A text attribute: "@string/name" is looked up, anything else is the text itself.
         /// </summary>
         public string Text(string attribute) =>
-            attribute != null && attribute.StartsWith("@string/") ? Value(Id(attribute)) : attribute;
+            attribute != null && attribute.StartsWith("@string/") ? Value(Id(attribute).Value) : attribute;
 
         /// <summary>
         /// The XML file of a layout or menu.

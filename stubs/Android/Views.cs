@@ -205,7 +205,7 @@ namespace Android.Views
             string id = (string)element.Attribute(AndroidNs + "id");
             if (id != null)
             {
-                view.Id = table.Id(id);
+                view.Id = table.Id(id).Value;
             }
             if (view is Widget.TextView text)
             {
@@ -216,7 +216,7 @@ namespace Android.Views
             if (background != null)
             {
                 view.Background = background.StartsWith("@color/")
-                    ? new ColorDrawable(Color.ParseColor(table.Value(table.Id(background))))
+                    ? new ColorDrawable(Color.ParseColor(table.Value(table.Id(background).Value)))
                     : new Drawable(background.Substring(background.IndexOf('/') + 1));
             }
             if ((string)element.Attribute(AndroidNs + "visibility") == "gone")
@@ -309,7 +309,7 @@ namespace Android.Views
                 string actionView = (string)element.Attribute(AndroidNs + "actionViewClass");
                 ((Menu)menu).Items.Add(new MenuItem
                 {
-                    ItemId = table.Id((string)element.Attribute(AndroidNs + "id")),
+                    ItemId = table.Id((string)element.Attribute(AndroidNs + "id")).Value,
                     Title = table.Text((string)element.Attribute(AndroidNs + "title")),
                     ActionView = actionView == null ? null : (View)Activator.CreateInstance(LayoutInflater.ViewType(actionView), context)
                 });

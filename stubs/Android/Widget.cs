@@ -114,11 +114,13 @@ namespace Android.Widget
 
         public override bool PerformClick()
         {
-            if (Enabled)
+            if (!Enabled)
             {
-                Toggle();
+                return false;
             }
-            return base.PerformClick();
+            Toggle();
+            base.PerformClick();
+            return true;
         }
 
         internal virtual void Toggle() => Checked = !Checked;
@@ -481,6 +483,5 @@ namespace Android.Widget
 
         internal override string RowMark(int position) => position == SelectedItemPosition ? " [selected]" : "";
 
-        internal override string Summary() => Enabled ? null : "disabled";
     }
 }

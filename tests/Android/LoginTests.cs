@@ -47,7 +47,8 @@ namespace Tests.Android
         [Fact]
         public void LoginChecksTheInputAndOpensTheUsersDevices()
         {
-            string email = Account("12345678", ("0a:1b:2c:3d:4e:5f", "Keys"));
+            string keys = NewId();
+            string email = Account("12345678", (keys, "Keys"));
 
             string screen = Do("type activity_login_email_text nobody", "type activity_login_password_text 123", "click activity_login_login_button");
             Assert.Contains("error: Please enter a valid e-mail address.", screen);
@@ -57,7 +58,7 @@ namespace Tests.Android
             Until("TOAST: E-mail or password is wrong.");
 
             screen = LogIn(email, "12345678");
-            Assert.Contains("deviceName TextView \"Keys\"", Until("deviceId TextView \"0a:1b:2c:3d:4e:5f\""));
+            Assert.Contains("deviceName TextView \"Keys\"", Until($"deviceId TextView \"{keys}\""));
             Assert.Contains("devicesTextView TextView \"Devices\" colour #ff1e90ff", screen);
         }
 

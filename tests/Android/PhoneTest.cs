@@ -72,23 +72,30 @@ namespace Tests.Android
         }
 
         /// <summary>
-        /// An account made on the server directly, with its devices (identifier, name).
+        /// An account made on the server directly, with its devices (identifier, name); its token
+        /// is kept for AddDevice.
         /// </summary>
-        protected static string Account(string password, params (string Id, string Name)[] devices)
+        protected string Account(string password, params (string Id, string Name)[] devices)
         {
             string email = ServerFixture.NewEmail();
             ServerFixture.Post("api/user/register", new UserDto { Email = email, Password = password });
-            string token = ServerFixture.Post("api/user/login", new UserDto { Email = email, Password = password });
+            token = ServerFixture.Post("api/user/login", new UserDto { Email = email, Password = password });
             foreach (var device in devices)
             {
-                ServerFixture.Post("api/device/register", new DeviceDto
-                {
-                    Name = device.Name,
-                    BluetoothIdentifier = new BluetoothIdentifierDto { Identifier = device.Id.Split(':').Select(part => Convert.ToByte(part, 16)).ToArray() }
-                }, token);
+                AddDevice(device.Id, device.Name);
             }
             return email;
         }
+
+        private string token;
+
+        protected static string NewId() => string.Join(":", ServerFixture.NewIdentifier().Select(part => part.ToString("x2")));
+
+        protected void AddDevice(string id, string name) => ServerFixture.Post("api/device/register", new DeviceDto
+        {
+            Name = name,
+            BluetoothIdentifier = new BluetoothIdentifierDto { Identifier = id.Split(':').Select(part => Convert.ToByte(part, 16)).ToArray() }
+        }, token);
 
         protected string LogIn(string email, string password)
         {
