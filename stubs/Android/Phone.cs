@@ -476,7 +476,9 @@ namespace AndroidStandIn
             {
                 return false;
             }
-            Line(string.Join(" ", new[] { name, view.GetType().Name, summary, view.Enabled ? null : "disabled" }.Where(part => !string.IsNullOrEmpty(part))));
+            string background = view.Background == null ? null : "background " + view.Background;
+            Line(string.Join(" ", new[] { name, view.GetType().Name, summary, background, view.Enabled ? null : "disabled" }
+                .Where(part => !string.IsNullOrEmpty(part))).Replace("\n", "\\n"));
             return true;
         }
 

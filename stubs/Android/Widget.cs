@@ -61,8 +61,7 @@ namespace Android.Widget
             return $"\"{shown}\""
                 + (shown.Length == 0 && Hint != null ? $" hint: {Hint}" : "")
                 + (string.IsNullOrEmpty(Error) ? "" : $" error: {Error}")
-                + (TextColor == null ? "" : $" colour {TextColor}")
-                + (Background is ColorDrawable colour ? $" background {colour.Color}" : "");
+                + (TextColor == null ? "" : $" colour {TextColor}");
         }
     }
 
@@ -163,8 +162,7 @@ namespace Android.Widget
 
         public void SetColorFilter(Color color) => filter = color;
 
-        internal override string Summary() =>
-            (filter == null ? "" : $"colour {filter}") + (Background == null ? "" : $" background {Background}");
+        internal override string Summary() => filter == null ? null : $"colour {filter}";
     }
 
     public class ImageButton : ImageView

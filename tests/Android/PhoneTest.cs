@@ -6,6 +6,7 @@ using AndroidApplication;
 using AndroidStandIn;
 using Shared.Dto.Common;
 using Shared.Dto.Device;
+using Shared.Dto.Locator;
 using Shared.Dto.User;
 using Tests.Server;
 using Xunit;
@@ -89,12 +90,33 @@ namespace Tests.Android
 
         private string token;
 
+        /// <summary>
+        /// Reports observations (identifier, latitude, longitude, time) as a phone does.
+        /// </summary>
+        protected static void Report(params (string Id, double Latitude, double Longitude, DateTime Time)[] observations) =>
+            ServerFixture.Post("api/locator/report", new ObservationCollectionDto
+            {
+                AppSecret = "YOUR_APP_SECRET",
+                Observations = observations.Select(seen => new ObservationDto
+                {
+                    BluetoothIdentifiers = new[] { new BluetoothIdentifierDto { Identifier = Bytes(seen.Id) } },
+                    Location = new LocationDto { Latitude = seen.Latitude, Longitude = seen.Longitude },
+                    Time = seen.Time.ToUniversalTime()
+                }).ToList()
+            });
+
+        protected void DeleteDevice(string id) =>
+            ServerFixture.Post("api/device/delete", new DeviceDto { BluetoothIdentifier = new BluetoothIdentifierDto { Identifier = Bytes(id) } }, token);
+
+        private static byte[] Bytes(string id) => id.Split(':').Select(part => Convert.ToByte(part, 16)).ToArray();
+
         protected static string NewId() => string.Join(":", ServerFixture.NewIdentifier().Select(part => part.ToString("x2")));
 
         protected void AddDevice(string id, string name) => ServerFixture.Post("api/device/register", new DeviceDto
         {
             Name = name,
-            BluetoothIdentifier = new BluetoothIdentifierDto { Identifier = id.Split(':').Select(part => Convert.ToByte(part, 16)).ToArray() }
+            BluetoothIdentifier = new BluetoothIdentifierDto { Identifier = Bytes(id) },
+            BluetoothRange = BluetoothRangeDto.TenToThirtyMeters
         }, token);
 
         protected string LogIn(string email, string password)

@@ -116,9 +116,9 @@ namespace AndroidApplication.View.Locations.Map
         // Gets the right display coordinates from a approximate real distance
         private float ConvertMetersToDisplayCoords(int meters, IProjection projection, GeoCoordinate center)
         {
-            // Treats one degree of latitude as roughly 111 km, so meters / 111 is not degrees; 100
-            // m gives an offset of about 0.9 units here.
-            double offset = meters / 111d;
+            // One degree of latitude is roughly 111 km, so meters / 111,000 is the offset in
+            // degrees; 100 m gives about 0.0009 degrees.
+            double offset = meters / 111000d;
             double latitude = center.Latitude + offset;
             double centerLat = projection.LatitudeToY(center.Latitude);
             double offsetLat = projection.LatitudeToY(latitude);
