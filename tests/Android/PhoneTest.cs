@@ -22,11 +22,14 @@ namespace Tests.Android
         protected readonly ServerFixture server;
         protected readonly Phone phone;
 
-        protected PhoneTest(ServerFixture server)
+        protected PhoneTest(ServerFixture server, bool start = true)
         {
             this.server = server;
             phone = new Phone(typeof(MainApplication).Assembly, Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N")), _ => { });
-            phone.Start();
+            if (start)
+            {
+                phone.Start();
+            }
         }
 
         public void Dispose() => phone.Dispose();
@@ -47,12 +50,12 @@ namespace Tests.Android
         }
 
         /// <summary>
-        /// Waits up to ten seconds for the text on the screen or among the toasts and
-        /// notifications, and answers with the screen.
+        /// Waits up to ten seconds, or as long as given, for the text on the screen or among the
+        /// toasts and notifications, and answers with the screen.
         /// </summary>
-        protected string Until(string text)
+        protected string Until(string text, int seconds = 10)
         {
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < seconds * 10; i++)
             {
                 string screen = phone.Screen();
                 if (screen.Contains(text) || Saw(text))

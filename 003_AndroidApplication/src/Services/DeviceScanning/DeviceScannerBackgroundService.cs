@@ -31,6 +31,7 @@ namespace AndroidApplication.Services.DeviceScanning {
         private ILocationProvider _locationListener;
         private IBluetoothService _bluetoothService;
         private IBinder _binder;
+        private Timer _timer;
 
         private IDeviceRepository _deviceRepository;
         private IReportObservationRepository _observationRepository;
@@ -64,8 +65,8 @@ namespace AndroidApplication.Services.DeviceScanning {
             _bluetoothService = MainApplication.DIContainer.Resolve<IBluetoothService>();
 
             // The timer starts on bind with no delay and repeats every minute; a new timer is
-            // created on each bind.
-            var t = new Timer((e) => { OnTimerTick(); }, null, TimeSpan.Zero, _timerTickTime);
+            // created on each bind. The field keeps it from being collected, which would stop it.
+            _timer = new Timer((e) => { OnTimerTick(); }, null, TimeSpan.Zero, _timerTickTime);
 
             _binder = new DeviceScannerBinder(this);
             return _binder;
