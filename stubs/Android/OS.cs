@@ -14,7 +14,6 @@ namespace Android.OS
         private readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
         private readonly Thread thread;
         private long order;
-        private bool quit;
 
         [ThreadStatic]
         private static Looper current;
@@ -78,15 +77,6 @@ namespace Android.OS
             }
         }
 
-        internal void Quit()
-        {
-            lock (queue)
-            {
-                quit = true;
-                Monitor.Pulse(queue);
-            }
-        }
-
         private void Loop(Action<Exception> onCrash)
         {
             current = this;
@@ -98,10 +88,6 @@ namespace Android.OS
                 {
                     while (true)
                     {
-                        if (quit)
-                        {
-                            return;
-                        }
                         long now = clock.ElapsedMilliseconds;
                         int next = -1;
                         for (int i = 0; i < queue.Count; i++)

@@ -32,7 +32,7 @@ namespace AndroidStandIn
     /// refresh ID, search TEXT, back, wait SECONDS, screen, bluetooth paired|nearby ADDRESS NAME,
     /// gps LAT LON.
     /// </summary>
-    public sealed class Phone : IDisposable
+    public sealed class Phone
     {
         private readonly Assembly app;
         private readonly Action<string> print;
@@ -51,7 +51,6 @@ namespace AndroidStandIn
         /// </summary>
         public Phone(Assembly app, string dataFolder, Action<string> print = null)
         {
-            Current?.Dispose();
             Current = this;
             this.app = app;
             this.print = print ?? Console.WriteLine;
@@ -403,11 +402,6 @@ namespace AndroidStandIn
                 }
                 return found;
             }
-        }
-
-        public void Dispose()
-        {
-            MainLooper.Quit();
         }
 
         /// <summary>

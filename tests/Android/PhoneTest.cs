@@ -17,7 +17,7 @@ namespace Tests.Android
     /// A test of the app on the phone of the Android stand-in, against the replacement server.
     /// </summary>
     [Collection("server")]
-    public abstract class PhoneTest : IDisposable
+    public abstract class PhoneTest
     {
         protected readonly ServerFixture server;
         protected readonly Phone phone;
@@ -31,8 +31,6 @@ namespace Tests.Android
                 phone.Start();
             }
         }
-
-        public void Dispose() => phone.Dispose();
 
         /// <summary>
         /// Runs the commands as typed into the phone; each must be possible. Answers with the
@@ -64,7 +62,7 @@ namespace Tests.Android
                 }
                 Thread.Sleep(100);
             }
-            throw new Xunit.Sdk.XunitException($"never shown: {text}\n{phone.Screen()}");
+            throw new Xunit.Sdk.XunitException($"never shown: {text}\n{phone.Screen()}\n{string.Join("\n", phone.Events)}");
         }
 
         protected bool Saw(string text)

@@ -13,16 +13,14 @@ namespace AndroidStandIn
         public static void Main(string[] args)
         {
             string data = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".phone");
-            using (var phone = new Phone(typeof(AndroidApplication.MainApplication).Assembly, data))
+            var phone = new Phone(typeof(AndroidApplication.MainApplication).Assembly, data);
+            phone.Start();
+            Console.Write(phone.Screen());
+            string line;
+            while ((line = Console.ReadLine()) != null)
             {
-                phone.Start();
-                Console.Write(phone.Screen());
-                string line;
-                while ((line = Console.ReadLine()) != null)
-                {
-                    Console.WriteLine("> " + line);
-                    Console.Write(phone.Execute(line));
-                }
+                Console.WriteLine("> " + line);
+                Console.Write(phone.Execute(line));
             }
         }
     }
