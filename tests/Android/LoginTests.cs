@@ -18,6 +18,7 @@ namespace Tests.Android
             Assert.StartsWith("== LoginActivity", phone.Screen());
             Assert.True(Saw("permissions granted: android.permission.ACCESS_COARSE_LOCATION, android.permission.ACCESS_FINE_LOCATION"));
             Assert.NotNull(MainApplication.DIContainer.Resolve<ILoginController>());
+            Assert.Contains(phone.Services.RunningServices, service => service.Name == "DeviceScannerBackgroundService");
         }
 
         [Fact]

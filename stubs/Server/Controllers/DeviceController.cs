@@ -18,13 +18,8 @@ namespace Server.Controllers
         [HttpPost("register")]
         public IActionResult AddDevice(DeviceDto device)
         {
-            lock (store.Lock)
+            return Authorized(account =>
             {
-                var account = CurrentAccount();
-                if (account == null)
-                {
-                    return Unauthorized();
-                }
                 if (device?.BluetoothIdentifier?.Identifier?.Length != 6 || string.IsNullOrWhiteSpace(device.Name))
                 {
                     return BadRequest();
@@ -42,7 +37,7 @@ namespace Server.Controllers
                     Status = (int)device.DeviceStatus
                 });
                 return Ok();
-            }
+            });
         }
 
         [HttpPost("rename")]
@@ -66,21 +61,13 @@ namespace Server.Controllers
         [HttpGet("userbased")]
         public IActionResult RetrieveDevices()
         {
-            lock (store.Lock)
+            return Authorized(account => Ok(store.Devices.Where(device => device.Owner == account).Select(device => new DeviceDto
             {
-                var account = CurrentAccount();
-                if (account == null)
-                {
-                    return Unauthorized();
-                }
-                return Ok(store.Devices.Where(device => device.Owner == account).Select(device => new DeviceDto
-                {
-                    Name = device.Name,
-                    BluetoothIdentifier = new BluetoothIdentifierDto { Identifier = device.Identifier },
-                    BluetoothRange = (BluetoothRangeDto)device.Range,
-                    DeviceStatus = (DeviceStatusDto)device.Status
-                }).ToList());
-            }
+                Name = device.Name,
+                BluetoothIdentifier = new BluetoothIdentifierDto { Identifier = device.Identifier },
+                BluetoothRange = (BluetoothRangeDto)device.Range,
+                DeviceStatus = (DeviceStatusDto)device.Status
+            }).ToList()));
         }
 
         /// <summary>
@@ -89,13 +76,8 @@ namespace Server.Controllers
         /// </summary>
         private IActionResult WithOwnDevice(DeviceDto device, System.Action<Store.Device> change)
         {
-            lock (store.Lock)
+            return Authorized(account =>
             {
-                var account = CurrentAccount();
-                if (account == null)
-                {
-                    return Unauthorized();
-                }
                 var own = store.FindDevice(device?.BluetoothIdentifier?.Identifier);
                 if (own == null || own.Owner != account)
                 {
@@ -103,7 +85,7 @@ namespace Server.Controllers
                 }
                 change(own);
                 return Ok();
-            }
+            });
         }
     }
 }

@@ -63,15 +63,8 @@ namespace Server.Controllers
         [HttpGet("location/retrieve/list")]
         public IActionResult RetrieveLocations()
         {
-            lock (store.Lock)
-            {
-                var account = CurrentAccount();
-                if (account == null)
-                {
-                    return Unauthorized();
-                }
-                return Ok(store.Sightings.Where(sighting => store.FindDevice(sighting.Identifier)?.Owner == account).Select(ToDto).ToList());
-            }
+            return Authorized(account =>
+                Ok(store.Sightings.Where(sighting => store.FindDevice(sighting.Identifier)?.Owner == account).Select(ToDto).ToList()));
         }
 
         private static ObservationDto ToDto(Store.Sighting sighting)

@@ -1,4 +1,5 @@
 // Part of the replacement server (stubs/Server): what every controller shares.
+using System;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Server.Controllers
@@ -18,18 +19,26 @@ namespace Server.Controllers
         }
 
         /// <summary>
-        /// The account whose token the Authorization header bears, or null. Call under the lock.
+        /// The token that the Authorization header bears, or null.
         /// </summary>
-        protected Store.Account CurrentAccount()
+        protected string Token()
         {
             string header = Request.Headers.Authorization.ToString();
             const string scheme = "Bearer ";
-            if (!header.StartsWith(scheme))
+            return header.StartsWith(scheme) ? header.Substring(scheme.Length).Trim() : null;
+        }
+
+        /// <summary>
+        /// Runs the action under the store's lock for the account of the request's token; 401
+        /// without a valid one.
+        /// </summary>
+        protected IActionResult Authorized(Func<Store.Account, IActionResult> action)
+        {
+            lock (store.Lock)
             {
-                return null;
+                string token = Token();
+                return token != null && store.Tokens.TryGetValue(token, out var account) ? action(account) : Unauthorized();
             }
-            store.Tokens.TryGetValue(header.Substring(scheme.Length).Trim(), out var account);
-            return account;
         }
 
         /// <summary>

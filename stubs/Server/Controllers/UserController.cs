@@ -68,13 +68,8 @@ namespace Server.Controllers
         [HttpPost("changeemail")]
         public IActionResult ChangeUserMail(UserDto updatedUser)
         {
-            lock (store.Lock)
+            return Authorized(account =>
             {
-                var account = CurrentAccount();
-                if (account == null)
-                {
-                    return Unauthorized();
-                }
                 if (string.IsNullOrWhiteSpace(updatedUser?.Email))
                 {
                     return BadRequest();
@@ -86,57 +81,43 @@ namespace Server.Controllers
                 }
                 account.Email = updatedUser.Email;
                 return Ok();
-            }
+            });
         }
 
         [HttpPost("changepassword")]
         public IActionResult ChangeUserPassword(UserDto updatedUser)
         {
-            lock (store.Lock)
+            return Authorized(account =>
             {
-                var account = CurrentAccount();
-                if (account == null)
-                {
-                    return Unauthorized();
-                }
                 if (string.IsNullOrEmpty(updatedUser?.Password))
                 {
                     return BadRequest();
                 }
                 account.Password = updatedUser.Password;
                 return Ok();
-            }
+            });
         }
 
         [HttpDelete("delete")]
         public IActionResult DeleteUserAccount()
         {
-            lock (store.Lock)
+            return Authorized(account =>
             {
-                var account = CurrentAccount();
-                if (account == null)
-                {
-                    return Unauthorized();
-                }
                 store.Devices.Where(device => device.Owner == account).ToList().ForEach(store.RemoveDevice);
                 store.Accounts.Remove(account);
                 store.Tokens.Where(token => token.Value == account).ToList().ForEach(token => store.Tokens.Remove(token.Key));
                 return Ok();
-            }
+            });
         }
 
         [HttpPost("logout")]
         public IActionResult LogoutUser()
         {
-            lock (store.Lock)
+            return Authorized(account =>
             {
-                if (CurrentAccount() == null)
-                {
-                    return Unauthorized();
-                }
-                store.Tokens.Remove(Request.Headers.Authorization.ToString().Substring("Bearer ".Length).Trim());
+                store.Tokens.Remove(Token());
                 return Ok();
-            }
+            });
         }
     }
 }

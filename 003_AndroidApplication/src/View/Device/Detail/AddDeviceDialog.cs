@@ -118,8 +118,8 @@ namespace AndroidApplication.View.Device.Detail
             bluetoothRangeSpinner.Adapter = bluetoothRangeAdapter;
             bluetoothRangeSpinner.OnItemSelectedListener = this;
 
-            // Also fixes the starting choice, so TenToThirtyMeters is registered when the user does not touch
-            // the range spinner.
+            // Also fixes the starting choice, so TenToThirtyMeters is registered when the user does
+            // not touch the range spinner.
             bluetoothRangeSpinner.SetSelection(DefaultBluetoothRange);
         }
 
