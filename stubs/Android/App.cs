@@ -56,6 +56,7 @@ namespace Android.App
         internal readonly List<Dialog> Dialogs = new List<Dialog>();
         internal readonly Support.V4.App.FragmentManager Fragments;
         internal bool Resumed;
+        internal bool Stopped;
         internal bool Finished;
         private readonly IMenu options = new Menu();
 
@@ -117,6 +118,7 @@ namespace Android.App
                 OnRestart();
                 OnStart();
             }
+            Stopped = false;
             OnResume();
             Resumed = true;
             Fragments.ResumeAll();
@@ -133,7 +135,14 @@ namespace Android.App
             }
         }
 
-        internal void PerformStop() => OnStop();
+        internal void PerformStop()
+        {
+            if (!Stopped)
+            {
+                OnStop();
+                Stopped = true;
+            }
+        }
 
         internal void PerformDestroy() => OnDestroy();
 

@@ -148,12 +148,6 @@ namespace Android.OS
             this.looper = looper;
         }
 
-        public bool Post(Action action)
-        {
-            looper.Post(action);
-            return true;
-        }
-
         public bool PostDelayed(Action action, long delayMillis)
         {
             looper.Post(action, delayMillis);
@@ -180,8 +174,6 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        M = 23,
-        N = 24,
         O = 26,
         P = 28
     }
