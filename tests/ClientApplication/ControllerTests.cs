@@ -8,16 +8,13 @@ using ClientApplication.Controller.Persistence.Storage;
 using ClientApplication.Model.Common;
 using ClientApplication.Model.Devcice;
 using ClientApplication.Model.Location;
-using ClientApplication.Model.Serverpush;
 using ClientApplication.Model.User;
 using Xunit;
 
 namespace Tests.ClientApplication
 {
-    public class ControllerTests : IServerPushHandler
+    public class ControllerTests
     {
-        public event UserDevicesObservedEvent UserDevicesObserved { add { } remove { } }
-
         private static readonly BluetoothIdentifier Keys = BluetoothIdentifier.CreateFromHexString("01:02:03:04:05:06");
         private readonly FakeProxies proxies = new FakeProxies();
 
@@ -47,7 +44,7 @@ namespace Tests.ClientApplication
             var devices = new DeviceRepository(new LocalStorageManager(), proxies);
             await devices.AddModel(new Device { Name = "Keys", BluetoothIdentifier = Keys });
             users.SetLoggedInUser(new User { Email = "old@example.org" });
-            var controller = new LoginController(proxies, users, devices, new ObservationRepository(new LocalStorageManager(), this, proxies));
+            var controller = new LoginController(proxies, users, devices, new ObservationRepository(new LocalStorageManager(), proxies, proxies));
 
             proxies.Status = ServerResponseStatus.Unauthorized;
             Assert.Equal(ServerResponseStatus.Unauthorized, (await controller.LoginUser("anna@example.org", "12345678")).Status);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ClientApplication.Controller.Persistence.ServerConnector;
+using ClientApplication.Model.Serverpush;
 using Shared.Dto.Device;
 using Shared.Dto.Locator;
 using Shared.Dto.User;
@@ -9,10 +10,13 @@ using Shared.Dto.User;
 namespace Tests.ClientApplication
 {
     /// <summary>
-    /// Proxies that answer with a status the test sets and keep what they were sent.
+    /// Proxies that answer with a status the test sets and keep what they were sent, and a push
+    /// handler that pushes nothing.
     /// </summary>
-    public class FakeProxies : IDeviceRemoteProxy, ILocatorRemoteProxy, IUserRemoteProxy
+    public class FakeProxies : IDeviceRemoteProxy, ILocatorRemoteProxy, IUserRemoteProxy, IServerPushHandler
     {
+        public event UserDevicesObservedEvent UserDevicesObserved { add { } remove { } }
+
         public ServerResponseStatus Status { get; set; } = ServerResponseStatus.Successful;
         public List<DeviceDto> ServerDevices { get; } = new List<DeviceDto>();
         public List<ObservationDto> ServerObservations { get; } = new List<ObservationDto>();

@@ -7,7 +7,6 @@ using ClientApplication.Controller.UserSettings;
 using ClientApplication.Model.Common;
 using ClientApplication.Model.Devcice;
 using ClientApplication.Model.Location;
-using ClientApplication.Model.Serverpush;
 using ClientApplication.Model.User;
 using Shared.Dto.Common;
 using Shared.Dto.Device;
@@ -17,10 +16,8 @@ using Xunit;
 
 namespace Tests.ClientApplication
 {
-    public class RepositoryTests : IServerPushHandler
+    public class RepositoryTests
     {
-        public event UserDevicesObservedEvent UserDevicesObserved { add { } remove { } }
-
         private static readonly BluetoothIdentifier Keys = BluetoothIdentifier.CreateFromHexString("01:02:03:04:05:06");
         private readonly FakeProxies proxies = new FakeProxies();
         private readonly User user = new User { Email = Guid.NewGuid().ToString("N") + "@example.org", Password = "12345678" };
@@ -55,7 +52,7 @@ namespace Tests.ClientApplication
             Assert.Single(repository.GetModels());
             Assert.Equal(3, changes);
 
-            await Assert.ThrowsAsync<InvalidOperationException>(() => new ObservationRepository(new LocalStorageManager(), this, proxies).DeleteModel("x"));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => new ObservationRepository(new LocalStorageManager(), proxies, proxies).DeleteModel("x"));
         }
 
         [Fact]
@@ -104,7 +101,7 @@ namespace Tests.ClientApplication
             users.SetLoggedInUser(user);
             var controller = new UserSettingsController(users,
                 new DeviceRepository(new LocalStorageManager(), proxies),
-                new ObservationRepository(new LocalStorageManager(), this, proxies));
+                new ObservationRepository(new LocalStorageManager(), proxies, proxies));
 
             Assert.True(await controller.ChangePassword("12345678", "abcdefgh"));
             Assert.Equal("abcdefgh", ((UserDto)proxies.Sent.Last()).Password);
@@ -124,8 +121,8 @@ namespace Tests.ClientApplication
                 Location = new LocationDto { Latitude = 48.1, Longitude = 11.5 },
                 Time = new DateTime(2026, 5, 1, 10, 0, 0, DateTimeKind.Utc)
             });
-            var online = new ObservationRepository(new LocalStorageManager(), this, proxies);
-            var offline = new ObservationRepository(new LocalStorageManager(), this, new FakeProxies { Status = ServerResponseStatus.TimeOut });
+            var online = new ObservationRepository(new LocalStorageManager(), proxies, proxies);
+            var offline = new ObservationRepository(new LocalStorageManager(), proxies, new FakeProxies { Status = ServerResponseStatus.TimeOut });
 
             await offline.RestoreModel(user);
             Assert.Empty(offline.GetModels());
