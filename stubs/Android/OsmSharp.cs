@@ -63,10 +63,7 @@ namespace OsmSharp.UI.Map.Layers
     {
         public LayerTile(string tilesURL)
         {
-            Url = tilesURL;
         }
-
-        internal string Url { get; }
     }
 
     /// <summary>
