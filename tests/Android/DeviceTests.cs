@@ -57,6 +57,12 @@ namespace Tests.Android
                 .GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("x2")));
             Do("click deviceOwnSmartphone", "type deviceNameInput Phone", "dialog positive");
             Until($"deviceId TextView \"{address}\"");
+
+            // The device chosen before a visit to the Bluetooth settings is the one registered.
+            string speaker = NewId();
+            Do($"bluetooth paired {speaker} Speaker", "menu addDevice", "item deviceChoosePairedDevice 1", "type deviceNameInput Speaker",
+                "span deviceLinkBluetoothSettings", "back", "dialog positive");
+            Until($"deviceId TextView \"{speaker}\"");
         }
 
         [Fact]

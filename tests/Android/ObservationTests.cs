@@ -15,9 +15,9 @@ namespace Tests.Android
         public ObservationTests(ServerFixture server) : base(server)
         {
             email = Account("12345678", (keys, "Keys"), (bike, "Bike"));
-            LogIn(email, "12345678");
             Report((keys, 49.01, 8.4, DateTime.Now.AddMinutes(-1)), (bike, 49.01, 8.4, DateTime.Now.AddMinutes(-2)),
                 (keys, 49.02, 8.41, DateTime.Now.AddHours(-2)), (bike, 0, 0, DateTime.Now.AddDays(-3)));
+            LogIn(email, "12345678");
         }
 
         [Fact]
@@ -68,6 +68,10 @@ namespace Tests.Android
             Do("click listButton");
             Until("listView ListView 1 rows");
             Assert.Contains("row 0 [x]\n      TextView \"Last Hour (1)\"", Do("menu filterTimes"));
+
+            // Back to the map from the list: the map takes the filter changes again.
+            Do("dialog negative", "click mapButton", "click listButton", "back", "menu filterTimes", "click selectTimeIntervalList 1", "dialog positive");
+            Until("line 49.01,8.4 to 49.02,8.41");
         }
 
         [Fact]

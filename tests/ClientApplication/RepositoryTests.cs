@@ -92,6 +92,10 @@ namespace Tests.ClientApplication
             Assert.Equal(2, first.Observations.Single().BluetoothIdentifiers.Count());
             Assert.Equal(time.AddMinutes(1), second.Observations.Single().Time);
             Assert.Single(second.Observations.Single().BluetoothIdentifiers);
+
+            // A list whose first observation is held already still keeps the ones after it.
+            await repository.AddListOfModels(new[] { Seen("01:02:03:04:05:06", time), Seen("0a:0b:0c:0d:0e:0f", time.AddMinutes(2)) });
+            Assert.Equal(4, repository.GetModels().Count());
         }
 
         [Fact]

@@ -68,9 +68,9 @@ namespace ClientApplication.Model
                 var result = await this.CreateAddListOfModelsCommand(modelsToAdd);
                 if (result == ServerResponseStatus.Successful)
                 {
-                    // All runs TryAdd in order and stops at the first false, which means the first
-                    // Id already cached.
-                    modelsToAdd.All(model => this.modelCollection.TryAdd(model.Id, model));
+                    // Count runs TryAdd for every model, so an Id already cached is skipped and the
+                    // models after it are still added.
+                    modelsToAdd.Count(model => this.modelCollection.TryAdd(model.Id, model));
                     this.OnModelChanged();
                 }
 

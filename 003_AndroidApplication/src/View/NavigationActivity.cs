@@ -141,6 +141,12 @@ namespace AndroidApplication.View
                 // After popping, the fragment that is now shown has to be looked up again, because
                 // selectedFragment still points to the one that was popped.
                 selectedFragment = SupportFragmentManager.FindFragmentById(Resource.Id.navigationActivityFrameLayout);
+                // As on a tab click, only the fragment now shown listens for filter changes.
+                filter.RemoveAllFilterChangedListener();
+                if (selectedFragment is FilterChangedListener filterChangedListener)
+                {
+                    filter.SetFilterChangedListener(filterChangedListener);
+                }
                 InvalidateOptionsMenu(); // calls OnCreateOptionsMenu is called
                 DrawColors();
             }

@@ -34,8 +34,11 @@ namespace AndroidApplication.Services.Bluetooth
             }
 
             // suspend thread for 20 seconds, continue as soon as a new location is provided and waitHandle is released
-            // or after 20 seconds
-            waitHandle.WaitOne(20000);
+            // or after 20 seconds; a request that got no answer by then is given up, so the next call asks anew
+            if (!waitHandle.WaitOne(20000))
+            {
+                requesting = false;
+            }
           
             // After a timeout this is the last unread fix, or null if none arrived.
             var locationToReturn = latestLocation;

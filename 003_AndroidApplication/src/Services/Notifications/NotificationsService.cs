@@ -153,7 +153,7 @@ namespace AndroidApplication.Services.Notifications
         private void DisplayNotification(Observation observation)
         {
             Intent intent = new Intent(this, typeof(LoginActivity));
-            PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(this, counter, intent, PendingIntentFlags.OneShot);
 
 
 

@@ -58,8 +58,15 @@ namespace AndroidApplication.Services.Notifications
             RecoverState();
 
             // Returning true tells the system the job keeps running; JobFinished is called from
-            // the server callback.
-            observationRepository.GetModelsFromServerAsync().ContinueWith(task => OnServerResponded(task.Result, @params));
+            // the server callback, or here when the request failed with an error.
+            observationRepository.GetModelsFromServerAsync().ContinueWith(task => {
+                if (task.IsCompletedSuccessfully) {
+                    OnServerResponded(task.Result, @params);
+                }
+                else {
+                    JobFinished(@params, false);
+                }
+            });
             return true;
         }
 
@@ -130,7 +137,7 @@ namespace AndroidApplication.Services.Notifications
         private void DisplayNotification(Observation observation)
         {
             Intent intent = new Intent(this, typeof(LoginActivity));
-            PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(this, counter, intent, PendingIntentFlags.OneShot);
 
             string notificationText = string.Format(Resources.GetString(Resource.String.observation_notification_line) +
                 Resources.GetString(Resource.String.observation_notification_description),

@@ -32,6 +32,14 @@ namespace AndroidApplication.View.UserSettings
         private bool IsAlreadyChanged = false;
         private Android.App.ProgressDialog progressDialog;
 
+        /// <summary>
+        /// Android recreates the fragment through this constructor after a restore; the e-mail
+        /// field then starts empty.
+        /// </summary>
+        public ChangeEmailFragment()
+        {
+        }
+
         public ChangeEmailFragment(string currentEmail)
         {
             this.currentEmail = currentEmail;
@@ -109,14 +117,13 @@ namespace AndroidApplication.View.UserSettings
             try
             {
                 // The continuation runs off the UI thread, so every view change goes through
-                // RunOnUiThread. Reading task.Result there rethrows any error from the task
-                // itself, which these catch blocks do not handle.
+                // RunOnUiThread. A task that failed with an error counts as a failed change.
                 var result = _userSettingsController.ChangeEmail(email, password).ContinueWith(task =>
                 {
                     Activity.RunOnUiThread(() =>
                     {
                         progressDialog.Dismiss();
-                        if (task.Result)
+                        if (task.IsCompletedSuccessfully && task.Result)
                         {
                             // The email change succeeded. This dialog is closed and the user is
                             // sent to log in again.

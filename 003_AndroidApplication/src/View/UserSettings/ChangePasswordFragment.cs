@@ -100,10 +100,11 @@ namespace AndroidApplication.View.UserSettings
                 var result = _userSettingsController.ChangePassword(oldPassword, newPassword).ContinueWith(task =>
                 {
                     // The continuation leaves the UI thread, so all view and toast work is posted
-                    // back to it.
-                    Activity.RunOnUiThread(() =>
+                    // back to it, unless the dialog was closed meanwhile. A task that failed with
+                    // an error counts as a failed change.
+                    Activity?.RunOnUiThread(() =>
                     {
-                        if (task.Result)
+                        if (task.IsCompletedSuccessfully && task.Result)
                         {
                             Dialog.Dismiss();
                             OnChangePasswordSuccess();

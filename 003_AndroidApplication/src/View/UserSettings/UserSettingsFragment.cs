@@ -131,10 +131,10 @@ namespace AndroidApplication.View.UserSettings
                         _userSettingsController.DeleteUserAccount().ContinueWith(task =>
                         {
                             // ContinueWith runs off the UI thread, so toasts and navigation are
-                            // marshalled back. task.Result rethrows if the delete task faulted.
+                            // marshalled back. A delete task that faulted counts as a failure.
                             Activity.RunOnUiThread(() =>
                             {
-                                if (task.Result)
+                                if (task.IsCompletedSuccessfully && task.Result)
                                 {
                                     OnDeleteAccountSuccess();
                                 }
@@ -151,6 +151,7 @@ namespace AndroidApplication.View.UserSettings
                     catch (InvalidOperationException ioe)
                     {
                         Toast.MakeText(Activity, ioe.Message, ToastLength.Short).Show();
+                        IsAlreadyLoggedOut = false;
                     }
                 });
 

@@ -38,9 +38,7 @@ namespace ClientApplication.Controller.Persistence.ServerConnector
         /// </summary>
         public string BaseUri
         {
-            // Returns only the path part of the base address, so reading this back and assigning
-            // it again would not give a valid absolute Uri.
-            get => _baseUri.AbsolutePath;
+            get => _baseUri.AbsoluteUri;
             set => _baseUri = new Uri(value);
         }
         

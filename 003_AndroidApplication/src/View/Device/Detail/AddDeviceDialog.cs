@@ -248,13 +248,20 @@ namespace AndroidApplication.View.Device.Detail
 
         /// <summary>
         /// Rebuilds the spinner on resume, so devices paired in the Bluetooth settings screen
-        /// appear and already registered ones stay out.
+        /// appear and already registered ones stay out. The choice made before keeps its place
+        /// while the rebuilt list still has it, as the spinner and the radio buttons keep showing it.
         /// </summary>
         private void UpdateAdapterDevices()
         {
+            int selectedDevice = indexPairedDevice;
             adapterDevice.Clear();
             AcquirePairedDevices();
             FillAdapterDevices();
+
+            if (selectedDevice != NoDeviceSelected && selectedDevice < pairedDevices.Count)
+            {
+                indexPairedDevice = selectedDevice;
+            }
         }
 
         // Set onCheckedRadioButtonListeners for the both radio buttons.
@@ -357,9 +364,15 @@ namespace AndroidApplication.View.Device.Detail
                 Button positive = d.GetButton((int)DialogButtonType.Positive);
                 positive.Click += (o, e) => { OnClickedAddDevice(); };
             }
-            // Brings back the name saved before opening the Bluetooth settings screen.
+            // Brings back the name saved when the dialog last paused.
             nameText.Text = savedName;
             UpdateAdapterDevices();
+        }
+
+        public override void OnPause()
+        {
+            base.OnPause();
+            savedName = nameText.Text;
         }
 
         public void OnItemSelected(AdapterView parent, Android.Views.View view, int position, long id)

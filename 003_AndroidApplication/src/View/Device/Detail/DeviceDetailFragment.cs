@@ -92,8 +92,8 @@ namespace AndroidApplication.View.Device.Detail
                 return;
             }
 
-            // Blocks a repeat request while one is in flight; it is cleared again only when the
-            // server reports failure.
+            // Blocks a repeat request while one is in flight; it is cleared again when the
+            // request fails.
             if (IsAlreadyChanged) {
                 return;
             }
@@ -121,10 +121,13 @@ namespace AndroidApplication.View.Device.Detail
                 });
             } catch (ArgumentNullException e) {
                 Toast.MakeText(Activity, e.Message + " is null.", ToastLength.Short).Show();
+                IsAlreadyChanged = false;
             } catch (ArgumentException e) {
                 Toast.MakeText(Activity, e.Message + " is null or white space.", ToastLength.Short).Show();
+                IsAlreadyChanged = false;
             } catch (InvalidOperationException e) {
                 Toast.MakeText(Activity, e.Message, ToastLength.Short).Show();
+                IsAlreadyChanged = false;
             }
         }
 
