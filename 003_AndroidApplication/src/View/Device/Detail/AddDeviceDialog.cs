@@ -418,7 +418,7 @@ namespace AndroidApplication.View.Device.Detail
             {
                 _devicesController.RegisterDevice(name, BluetoothIdentifier.CreateFromHexString(GetSelectedDeviceAddress()), GetBluetoothRangeOfDevice()).ContinueWith(task =>
                 {
-                    Activity.RunOnUiThread(() =>
+                    Activity?.RunOnUiThread(() =>
                     {
                         if (task.Result)
                         {

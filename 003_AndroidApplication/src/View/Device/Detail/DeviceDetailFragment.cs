@@ -105,8 +105,8 @@ namespace AndroidApplication.View.Device.Detail
                 _devicesController.ChangeDeviceName(device.BluetoothIdentifier, newName).ContinueWith(task =>
                 {
                     // The continuation runs off the UI thread, so dismissing the dialog and
-                    // showing a toast must be marshalled back to it.
-                    Activity.RunOnUiThread(() =>
+                    // showing a toast must be marshalled back to it, unless it was closed meanwhile.
+                    Activity?.RunOnUiThread(() =>
                     {
                         // Reading task.Result rethrows any fault from the task here, inside the UI
                         // callback, beyond the reach of the catch blocks below.
@@ -170,7 +170,7 @@ namespace AndroidApplication.View.Device.Detail
                 try {
                     _devicesController.DeleteDevice(device.BluetoothIdentifier).ContinueWith(task =>
                     {
-                        Activity.RunOnUiThread(() =>
+                        Activity?.RunOnUiThread(() =>
                         {
                             if (task.Result == true) {
                                 // Dismisses this detail dialog, not the confirmation dialog, once
