@@ -9,9 +9,9 @@ namespace  Shared.Dto.Locator
         /// <summary>
         /// Sent together with a batch of sightings in a single report.
         /// </summary>
-        public System.String AppSecret {get; set;}
+        public string AppSecret {get; set;}
 
-        public System.Collections.Generic.ICollection<ObservationDto> Observations {get; set;}
+        public ICollection<ObservationDto> Observations {get; set;}
     }
 
 

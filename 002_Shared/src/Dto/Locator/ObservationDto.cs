@@ -12,6 +12,6 @@ namespace Shared.Dto.Locator
         /// </summary>
         public IEnumerable<BluetoothIdentifierDto> BluetoothIdentifiers {get; set;}
         public LocationDto Location {get; set;}
-        public System.DateTime Time {get; set;}
+        public DateTime Time {get; set;}
     }
 }
