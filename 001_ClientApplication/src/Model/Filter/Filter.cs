@@ -36,9 +36,9 @@ namespace ClientApplication.Model.Filter
             observationRepository.ModelChanged += OnObservationModelChanged;
 
             currentDevices = deviceRepository.GetModels();
-            // Index 3 selects the last 30 days by default; see the switch in
+            // The last 30 days are selected by default; see the switch in
             // IsInSelectedTimeInterval.
-            IndexSelectedTimeInterval = 3;
+            IndexSelectedTimeInterval = (int)TimeIntervals.LastMonth;
             SelectedDevices = deviceRepository.GetModels();
 
             UpdateObservations();
@@ -140,13 +140,13 @@ namespace ClientApplication.Model.Filter
         {
             switch (indexTimeInterval)
             {
-                case 0: return DateTime.Now.Subtract(date).TotalHours < 1;
-                case 1: return DateTime.Now.Subtract(date).TotalDays < 1;
-                case 2: return DateTime.Now.Subtract(date).TotalDays < 7;
-                case 3: return DateTime.Now.Subtract(date).TotalDays < 30;
-                case 4: return DateTime.Now.Subtract(date).TotalDays < 90;
-                case 5: return DateTime.Now.Subtract(date).TotalDays < 180;
-                case 6: return true;
+                case (int)TimeIntervals.LastHour: return DateTime.Now.Subtract(date).TotalHours < 1;
+                case (int)TimeIntervals.LastDay: return DateTime.Now.Subtract(date).TotalDays < 1;
+                case (int)TimeIntervals.LastWeek: return DateTime.Now.Subtract(date).TotalDays < 7;
+                case (int)TimeIntervals.LastMonth: return DateTime.Now.Subtract(date).TotalDays < 30;
+                case (int)TimeIntervals.LastThreeMonths: return DateTime.Now.Subtract(date).TotalDays < 90;
+                case (int)TimeIntervals.LastSixMonths: return DateTime.Now.Subtract(date).TotalDays < 180;
+                case (int)TimeIntervals.AllTime: return true;
                 default: return false;
             }
         }
