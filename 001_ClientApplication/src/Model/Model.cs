@@ -162,7 +162,7 @@ namespace ClientApplication.Model
         /// Writes a snapshot on a pool thread, stored by repository type and user Id; user must not
         /// be null.
         /// </summary>
-        public virtual Task SaveModelInStorage(ClientApplication.Model.User.User user) 
+        public virtual Task SaveModelInStorage(User.User user) 
         {
             return Task.Factory.StartNew(() =>
             {

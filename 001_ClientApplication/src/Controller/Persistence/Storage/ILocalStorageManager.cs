@@ -24,7 +24,7 @@ namespace ClientApplication.Controller.Persistence.Storage
         /// <typeparam name="T">Generic type T of your models</typeparam>
         void SaveModelsOfType<S, T>(Type typeOfModels, string userMail, IEnumerable<T> models) 
             where S: IEquatable<S> 
-            where T : ClientApplication.Model.Model<S>;
+            where T : Model<S>;
 
         /// <summary>
         /// This method gets all models of a certain type from the apps cache
@@ -36,6 +36,6 @@ namespace ClientApplication.Controller.Persistence.Storage
         /// <typeparam name="T">Generic type T of your models</typeparam>
         IEnumerable<T> GetModelsOfType<S, T>(Type typeOfModels, string userMail)
             where S : IEquatable<S>
-            where T : ClientApplication.Model.Model<S>;
+            where T : Model<S>;
     }
 }
