@@ -54,16 +54,16 @@ namespace AndroidApplication.View.UserSettings
             AlertDialog.Builder builder = new AlertDialog.Builder(Activity);
 
             var inflater = Activity.LayoutInflater;
-            var oneViewedView = inflater.Inflate(Resource.Layout.fragment_change_email, null);
+            var view = inflater.Inflate(Resource.Layout.fragment_change_email, null);
 
 
-            _userSettingsController = (IUserSettingsController)MainApplication.DIContainer.Resolve(typeof(IUserSettingsController));
-            _inputValidater = (IInputValidater)MainApplication.DIContainer.Resolve(typeof(IInputValidater));
+            _userSettingsController = MainApplication.DIContainer.Resolve<IUserSettingsController>();
+            _inputValidater = MainApplication.DIContainer.Resolve<IInputValidater>();
 
 
-            SetEditTexts(oneViewedView);
+            SetEditTexts(view);
 
-            builder.SetView(oneViewedView)
+            builder.SetView(view)
                    .SetTitle(Resources.GetString(Resource.String.changeEmail))
                    .SetNegativeButton(Resources.GetString(Resource.String.cancel), (o, e) => { return; })
                    .SetPositiveButton(Resources.GetString(Resource.String.changeEmail), (o, e) => { OnClickedChangeEmail(); });
@@ -118,7 +118,7 @@ namespace AndroidApplication.View.UserSettings
             {
                 // The continuation runs off the UI thread, so every view change goes through
                 // RunOnUiThread. A task that failed with an error counts as a failed change.
-                var result = _userSettingsController.ChangeEmail(email, password).ContinueWith(task =>
+                _userSettingsController.ChangeEmail(email, password).ContinueWith(task =>
                 {
                     Activity.RunOnUiThread(() =>
                     {

@@ -36,15 +36,15 @@ namespace AndroidApplication.View.UserSettings
             AlertDialog.Builder builder = new AlertDialog.Builder(Activity);
 
             var inflater = Activity.LayoutInflater;
-            var oneViewedView = inflater.Inflate(Resource.Layout.fragment_change_password, null);
+            var view = inflater.Inflate(Resource.Layout.fragment_change_password, null);
 
-            _userSettingsController = (IUserSettingsController)MainApplication.DIContainer.Resolve(typeof(IUserSettingsController));
-            _inputValidater = (IInputValidater)MainApplication.DIContainer.Resolve(typeof(IInputValidater));
+            _userSettingsController = MainApplication.DIContainer.Resolve<IUserSettingsController>();
+            _inputValidater = MainApplication.DIContainer.Resolve<IInputValidater>();
 
 
-            SetEditTexts(oneViewedView);
+            SetEditTexts(view);
 
-            builder.SetView(oneViewedView)
+            builder.SetView(view)
                    .SetTitle(Resources.GetString(Resource.String.changePassword))
                    .SetNegativeButton(Resources.GetString(Resource.String.cancel), (o, e) => { return; })
                    .SetPositiveButton(Resources.GetString(Resource.String.changePassword), (o, e) => { OnClickedChangePassword(); });
@@ -97,7 +97,7 @@ namespace AndroidApplication.View.UserSettings
 
             try
             {
-                var result = _userSettingsController.ChangePassword(oldPassword, newPassword).ContinueWith(task =>
+                _userSettingsController.ChangePassword(oldPassword, newPassword).ContinueWith(task =>
                 {
                     // The continuation leaves the UI thread, so all view and toast work is posted
                     // back to it, unless the dialog was closed meanwhile. A task that failed with
