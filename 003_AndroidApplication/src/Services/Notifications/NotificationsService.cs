@@ -97,7 +97,7 @@ namespace AndroidApplication.Services.Notifications
         {
             // A failed request skips this cycle; the loop keeps running and tries again on the
             // next tick.
-            if ((int)resultOrError.Status != 200) {
+            if (resultOrError.Status != ServerResponseStatus.Successful) {
                 return;
             }
             

@@ -14,6 +14,7 @@ using ClientApplication.Model.Devcice;
 using ClientApplication.Model.Common;
 using Unity;
 using ClientApplication.Model.User;
+using ClientApplication.Controller.Persistence.ServerConnector;
 
 namespace AndroidApplication.Services.Notifications
 {
@@ -70,11 +71,11 @@ namespace AndroidApplication.Services.Notifications
             return true;
         }
 
-        private void OnServerResponded(ClientApplication.Controller.Persistence.ServerConnector.ResultOrError<IEnumerable<Observation>> resultOrError, JobParameters jobParameters)
+        private void OnServerResponded(ResultOrError<IEnumerable<Observation>> resultOrError, JobParameters jobParameters)
         {
-            // Any status other than 200 ends the job without rescheduling and keeps the stored
-            // state unchanged.
-            if ((int)resultOrError.Status != 200) {
+            // Any status other than Successful ends the job without rescheduling and keeps the
+            // stored state unchanged.
+            if (resultOrError.Status != ServerResponseStatus.Successful) {
                 JobFinished(jobParameters, false);
                 return;
             }
