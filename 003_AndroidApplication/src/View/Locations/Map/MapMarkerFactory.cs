@@ -55,9 +55,9 @@ namespace AndroidApplication.View.Locations.Map
         /** Adds a new Location point to the primitivesLayer
          *  Particularly used when show user_location_path
         */
-        public void AddLocationPointToLayer(LayerPrimitives layerToDrawPoint, Observation date, int deviceIndex)
+        public void AddLocationPointToLayer(LayerPrimitives layerToDrawPoint, Observation observation, int deviceIndex)
         {
-            GeoCoordinate geoCoord = new GeoCoordinate(date.Location.Latitude, date.Location.Longitude);
+            GeoCoordinate geoCoord = new GeoCoordinate(observation.Location.Latitude, observation.Location.Longitude);
             // Points are drawn with size 3 in the device's solid color; the modulo keeps any
             // device index inside the table.
             layerToDrawPoint.AddPoint(geoCoord, 3, ColorsInt[deviceIndex % ColorsInt.Length]);
@@ -65,9 +65,9 @@ namespace AndroidApplication.View.Locations.Map
 
         /** The latest user_location_path is shown by displaying a marker on the map
         */
-        public MapMarker CreateLatestLocationMarker(Android.Content.Context context, Observation date, int deviceIndex)
+        public MapMarker CreateLatestLocationMarker(Android.Content.Context context, Observation observation, int deviceIndex)
         {
-            GeoCoordinate geoCoord = new GeoCoordinate(date.Location.Latitude, date.Location.Longitude);
+            GeoCoordinate geoCoord = new GeoCoordinate(observation.Location.Latitude, observation.Location.Longitude);
             // The marker itself carries no device color; deviceIndex is accepted but not used
             // here.
             MapMarker latestLocation = new MapMarker(context, geoCoord);
@@ -95,9 +95,9 @@ namespace AndroidApplication.View.Locations.Map
          *  First it calculates how many meters there are for a degree in latitude
          *  The it calculates the y differenz between the real meters and the center
          */
-        public void AddRangeIndicatorCirleToLayer(IProjection projection, LayerPrimitives layer, Observation date, BluetoothRange range, int deviceIndex)
+        public void AddRangeIndicatorCirleToLayer(IProjection projection, LayerPrimitives layer, Observation observation, BluetoothRange range, int deviceIndex)
         {
-            GeoCoordinate geoCoord = new GeoCoordinate(date.Location.Latitude, date.Location.Longitude);
+            GeoCoordinate geoCoord = new GeoCoordinate(observation.Location.Latitude, observation.Location.Longitude);
             // The transparent table is indexed with the solid table's length, which is only
             // correct while both tables have the same size.
             layer.AddPoint(geoCoord, ConvertMetersToDisplayCoords((int)range, projection, geoCoord), ColorsTransparentInt[deviceIndex % ColorsInt.Length]);
