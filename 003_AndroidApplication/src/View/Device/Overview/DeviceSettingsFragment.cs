@@ -85,7 +85,6 @@ namespace AndroidApplication.View.Device.Overview
 
         private void OnListItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            ListView list = sender as ListView;
             ClientApplication.Model.Devcice.Device selectedDevice = this.adapter[e.Position];
             DeviceDetailFragment deviceDetailFragment = new DeviceDetailFragment(selectedDevice);
             deviceDetailFragment.Show(FragmentManager, Resources.GetString(Resource.String.tag_deviceDetailFragment));
