@@ -518,8 +518,8 @@ namespace AndroidApplication.View
         private void GetSelectedTimeInterval()
         {
             var sharedPreferences = GetSharedPreferences(Resources.GetString(Resource.String.timeShearedPreferences), FileCreationMode.Private);
-            // If nothing has been stored yet, the time interval index defaults to 3.
-            filter.IndexSelectedTimeInterval = sharedPreferences.GetInt(Resources.GetString(Resource.String.selectedTimeIntervalIndex), 3);
+            // If nothing has been stored yet, the time interval defaults to the last month.
+            filter.IndexSelectedTimeInterval = sharedPreferences.GetInt(Resources.GetString(Resource.String.selectedTimeIntervalIndex), (int)TimeIntervals.LastMonth);
         }
 
         /// <summary>
